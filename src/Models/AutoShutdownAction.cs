@@ -1,0 +1,9 @@
+namespace AutoShutdownDotNet.Models
+{
+    /// <summary>
+    /// The action a task runs; stored in the Action columns
+    /// </summary>
+    public enum AutoShutdownAction
+    {
+    }
+}
