@@ -466,6 +466,58 @@ namespace AutoShutdownDotNet.DataAccess
                 query += " WHERE title like @title AND TaskDate = @TaskDate";
             }
 
+            using (SQLiteCommand command = new SQLiteCommand(databaseConnection))
+            {
+                command.CommandText = query;
+
+                if (taskId != null)
+                    command.Parameters.Add(new SQLiteParameter()
+                    {
+                        ParameterName = "@TaskId",
+                        Value = taskId.Value
+                    });
+
+                command.Parameters.Add(new SQLiteParameter()
+                {
+                    ParameterName = "@title",
+                    Value = title
+                });
+
+                if (taskDate != null)
+                    command.Parameters.Add(new SQLiteParameter()
+                    {
+                        ParameterName = "@TaskDate",
+                        Value = taskDate.Value.Date
+                    });
+
+                var reader = command.ExecuteReader();
+                while (reader.Read())
+                {
+                    Task item = new Task();
+
+                    item.Action = (AutoShutdownAction)Convert.ToInt32(reader["Action"]);
+                    item.Active = Convert.ToBoolean(reader["Active"]);
+                    item.AskBefore = Convert.ToBoolean(reader["Prompt"]);
+                    item.Comment = Convert.ToString(reader["Comment"]);
+                    item.CreatedDate = Convert.ToDateTime(reader["CreatedDate"]);
+                    item.FilePath = Convert.ToString(reader["FilePath"]);
+                    item.Hour = Convert.ToInt32(reader["TaskHour"]);
+                    item.Id = Convert.ToInt32(reader["TaskId"]);
+                    item.LastModified = Convert.ToDateTime(reader["LastModified"]);
+                    item.Message = Convert.ToString(reader["Message"]);
+                    item.Minute = Convert.ToInt32(reader["TaskMinute"]);
+                    item.Timer = Convert.ToInt32(reader["Timer"]);
+                    item.Title = Convert.ToString(reader["Title"]);
+                    item.Recurrence = (Recurrences)Convert.ToInt32(reader["Recur"]);
+
+                    if (reader["TaskDate"] != DBNull.Value)
+                        item.When = Convert.ToDateTime(reader["TaskDate"]);
+
+                    items.Add(item);
+                }
+                reader.Close();
+            }
+
             return items;
         }
 

@@ -183,6 +183,22 @@ namespace AutoShutdownDotNet.Tests
         }
 
         [Fact]
+        public void SelectFindsTasksByIdTitleAndDay()
+        {
+            var day = new DateTime(2026, 12, 13);
+            db.Insert(NewTask("Other", day));
+            db.Insert(NewTask("Edited", day));
+            int id = db.GetLastTaskId();
+
+            Assert.Equal(new[] { id }, db.Select("", null, null, null, id).Select(t => t.Id));
+            Assert.Equal(new[] { "Edited" }, db.Select("edited", null, null, null, null).Select(t => t.Title));
+            Assert.Equal(new[] { "Edited" }, db.Select("EDITED", day.AddHours(9), null, null, null).Select(t => t.Title));
+            Assert.Empty(db.Select("Edited", day.AddDays(1), null, null, null));
+            Assert.Empty(db.Select("Nothing", null, null, null, null));
+            Assert.Equal(new[] { "Other", "Edited" }, db.Select("", null, null, null, null).Select(t => t.Title));
+        }
+
+        [Fact]
         public void ExistFindsAClashOfHourMinuteAndRecurrence()
         {
             var day = new DateTime(2026, 12, 13);
