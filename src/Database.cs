@@ -128,9 +128,16 @@ namespace AutoShutdownDotNet.DataAccess
         /// </summary>
         ~Database()
         {
-            // The connection is closed only if it is not already closed.
-            if (databaseConnection.State != ConnectionState.Closed)
-                databaseConnection.Close();
+            // The connection is closed only if it is not already closed. At exit its own finalizer
+            // may have run first; a connection that is already disposed is left alone.
+            try
+            {
+                if (databaseConnection.State != ConnectionState.Closed)
+                    databaseConnection.Close();
+            }
+            catch (ObjectDisposedException)
+            {
+            }
         }
 
         /// <summary>
