@@ -30,14 +30,14 @@ namespace AutoShutdownDotNet.Tests
             File.Delete(db.Filename);
         }
 
-        private static Task NewTask(string title, DateTime? when, int hour = 22, int minute = 30)
+        private static Task NewTask(string title, DateTime? when)
         {
             return new Task
             {
                 Title = title,
                 When = when,
-                Hour = hour,
-                Minute = minute,
+                Hour = 22,
+                Minute = 30,
                 Action = (AutoShutdownAction)2,
                 Active = true,
                 CreatedDate = new DateTime(2026, 12, 1, 9, 10, 11),
