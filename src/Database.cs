@@ -76,8 +76,7 @@ namespace AutoShutdownDotNet.DataAccess
         {
             // The file always sits beside the executable. Changing the static DatabaseFilename
             // before construction changes the file, e.g. "<startup folder>\database.db".
-            string file = Application.StartupPath + @"\" + DatabaseFilename;
-            return file;
+            return Application.StartupPath + @"\" + DatabaseFilename;
         }
 
         #endregion
